@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PriraLio
+{
+    public partial class App : Application
+    {
+    }
+}
