@@ -1,6 +1,6 @@
 using DrWPF.Windows.Controls;
 using Microsoft.Win32;
-using NRWTwitchLibChatBot;
+using static PriraLio.NRWTwitchLibChatBot;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
