@@ -98,6 +98,10 @@ namespace PriraLio
 					break;
 				case phase.Reset:
 					DSPT.Stop();
+					if (SpinnerListbox.SelectedItem == null)
+					{
+						break;
+					}
 					Bot.Send_Chat($"{SpinnerName.Text} Got: {((ListBoxItem)SpinnerListbox.SelectedItem).Content}!");
 					SpinCommands((XmlNode)((ListBoxItem)SpinnerListbox.SelectedItem).Tag);
 					break;
@@ -126,7 +130,7 @@ namespace PriraLio
 					}
 					if (text2.Contains("{PLAYEMOTE}"))
 					{
-						text2 = text.Replace("{PLAYEMOTE}", ChatSpinnerName);
+						text2 = text2.Replace("{PLAYEMOTE}", ChatSpinnerName);
 						if (File.Exists(text2))
 						{
 							SoundPlayer soundPlayer = new SoundPlayer(text2);
@@ -212,7 +216,7 @@ namespace PriraLio
 			}
 			foreach (XmlNode item3 in xmlDocument.SelectNodes("root/WheelItems/WheelItem"))
 			{
-				if (!int.TryParse(item3.Attributes["Size"].InnerXml, out var result))
+				if (!int.TryParse(item3.Attributes["Size"]?.InnerXml, out var result))
 				{
 					result = 1;
 				}
@@ -260,6 +264,7 @@ namespace PriraLio
 		{
 			cSpinneer.cHoldTime = 0.0;
 			cSpinneer.cRandomTime = 0.0;
+			cSpinneer.RandomTime = 0.0;
 			cSpinneer.CurrentPhase = phase.SpinUp;
 			cSpinneer.speedMultiplier = 0.0;
 			DSPT.Start();

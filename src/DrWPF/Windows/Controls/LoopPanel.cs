@@ -534,11 +534,11 @@ namespace DrWPF.Windows.Controls
                 int itemCount = InternalChildren.Count;
                 if (visualRemoved != null && itemCount > 0)
                 {
-                    Offset -= ((int)Offset / itemCount + (Offset < 0.0 ? -1 : 0));
+                    Offset -= itemCount * ((int)Offset / itemCount + (Offset < 0.0 ? -1 : 0));
                 }
-
-                base.OnVisualChildrenChanged(visualAdded, visualRemoved);
             }
+
+            base.OnVisualChildrenChanged(visualAdded, visualRemoved);
         }
 
         /// <summary>
