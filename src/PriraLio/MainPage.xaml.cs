@@ -2,12 +2,9 @@ using DrWPF.Windows.Controls;
 using Microsoft.Win32;
 using static PriraLio.NRWTwitchLibChatBot;
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Media;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -40,64 +37,62 @@ namespace PriraLio
 
 		public string ChatSpinnerName { get; internal set; }
 
-		private DispatcherTimer DSPT = new DispatcherTimer();
-		private Spinner cSpinneer = default(Spinner);
+		private DispatcherTimer spinTimer = new DispatcherTimer();
+		private Spinner cSpinner;
 
 		public MainPage()
 		{
 			InitializeComponent();
 			TwitchInfo.mainPage = this;
-			SoundPlayer soundPlayer = new SoundPlayer((Stream)Properties.Resources.Silent);
-			soundPlayer.Play();
-			DSPT.Tick += DSPT_Tick;
-			DSPT.Interval = new TimeSpan(0, 0, 0, 0, 1);
+			new SoundPlayer(Properties.Resources.Silent).Play();
+			spinTimer.Tick += SpinTimer_Tick;
+			spinTimer.Interval = new TimeSpan(0, 0, 0, 0, 1);
 		}
 
-		private void DSPT_Tick(object sender, EventArgs e)
+		private void SpinTimer_Tick(object sender, EventArgs e)
 		{
 			SpinnerName.Text = ChatSpinnerName;
 			Select_MiddleNode();
-			switch (cSpinneer.CurrentPhase)
+			switch (cSpinner.CurrentPhase)
 			{
 				case phase.SpinUp:
-					cSpinneer.speedMultiplier += 0.1;
-					if (cSpinneer.speedMultiplier >= Convert.ToDouble(MaxSpeed_Textbox.Text))
+					cSpinner.speedMultiplier += 0.1;
+					if (cSpinner.speedMultiplier >= Convert.ToDouble(MaxSpeed_Textbox.Text))
 					{
-						cSpinneer.CurrentPhase = phase.Hold;
+						cSpinner.CurrentPhase = phase.Hold;
 					}
-					SpinnerListbox.Offset -= 0.05 * cSpinneer.speedMultiplier;
+					SpinnerListbox.Offset -= 0.05 * cSpinner.speedMultiplier;
 					break;
 				case phase.Hold:
-					cSpinneer.cHoldTime += 1.0;
-					if (cSpinneer.cHoldTime >= Convert.ToDouble(HoldTime_Textbox.Text))
+					cSpinner.cHoldTime += 1.0;
+					if (cSpinner.cHoldTime >= Convert.ToDouble(HoldTime_Textbox.Text))
 					{
-						cSpinneer.CurrentPhase = phase.RandomHold;
+						cSpinner.CurrentPhase = phase.RandomHold;
 					}
-					SpinnerListbox.Offset -= 0.05 * cSpinneer.speedMultiplier;
+					SpinnerListbox.Offset -= 0.05 * cSpinner.speedMultiplier;
 					break;
 				case phase.RandomHold:
-					if (cSpinneer.RandomTime == 0.0)
+					if (cSpinner.RandomTime == 0.0)
 					{
-						Random random = new Random();
-						cSpinneer.RandomTime = random.Next(Convert.ToInt32(MinRand_Textbox.Text), Convert.ToInt32(MaxRand_Textbox.Text));
+						cSpinner.RandomTime = new Random().Next(Convert.ToInt32(MinRand_Textbox.Text), Convert.ToInt32(MaxRand_Textbox.Text));
 					}
-					cSpinneer.cRandomTime += 1.0;
-					if (cSpinneer.cRandomTime >= cSpinneer.RandomTime)
+					cSpinner.cRandomTime += 1.0;
+					if (cSpinner.cRandomTime >= cSpinner.RandomTime)
 					{
-						cSpinneer.CurrentPhase = phase.SpinDown;
+						cSpinner.CurrentPhase = phase.SpinDown;
 					}
-					SpinnerListbox.Offset -= 0.05 * cSpinneer.speedMultiplier;
+					SpinnerListbox.Offset -= 0.05 * cSpinner.speedMultiplier;
 					break;
 				case phase.SpinDown:
-					cSpinneer.speedMultiplier -= 0.1;
-					if (cSpinneer.speedMultiplier <= 0.0)
+					cSpinner.speedMultiplier -= 0.1;
+					if (cSpinner.speedMultiplier <= 0.0)
 					{
-						cSpinneer.CurrentPhase = phase.Reset;
+						cSpinner.CurrentPhase = phase.Reset;
 					}
-					SpinnerListbox.Offset -= 0.05 * cSpinneer.speedMultiplier;
+					SpinnerListbox.Offset -= 0.05 * cSpinner.speedMultiplier;
 					break;
 				case phase.Reset:
-					DSPT.Stop();
+					spinTimer.Stop();
 					if (SpinnerListbox.SelectedItem == null)
 					{
 						break;
@@ -108,49 +103,40 @@ namespace PriraLio
 			}
 		}
 
-		private void SpinCommands(XmlNode commands)
+		private void SpinCommands(XmlNode wheelItem)
 		{
-			string[] array = commands.Attributes["Command"].InnerXml.ToString().Split(new char[1]
+			foreach (string token in wheelItem.Attributes["Command"].InnerXml.Split(';'))
 			{
-				';'
-			});
-			string[] array2 = array;
-			foreach (string text in array2)
-			{
-				if (!(text == "") && text.Length >= 1)
+				if (token != "")
 				{
-					string text2 = text.Replace("{PLAYER}", ChatSpinnerName);
-					if (text2.Substring(0, 1) == "!")
+					string command = token.Replace("{PLAYER}", ChatSpinnerName);
+					if (command.Substring(0, 1) == "!")
 					{
-						Bot.Send_Chat(text2);
+						Bot.Send_Chat(command);
 					}
-					if (text2.Contains("{SPIN}"))
+					if (command.Contains("{SPIN}"))
 					{
 						RunSpin();
 					}
-					if (text2.Contains("{PLAYEMOTE}"))
+					if (command.Contains("{PLAYEMOTE}"))
 					{
-						text2 = text2.Replace("{PLAYEMOTE}", ChatSpinnerName);
-						if (File.Exists(text2))
+						command = command.Replace("{PLAYEMOTE}", ChatSpinnerName);
+						if (File.Exists(command))
 						{
-							SoundPlayer soundPlayer = new SoundPlayer(text2);
-							soundPlayer.Play();
+							new SoundPlayer(command).Play();
 						}
 					}
-					if (text2.Contains("{POWERUP}"))
+					if (command.Contains("{POWERUP}"))
 					{
-						SoundPlayer soundPlayer2 = new SoundPlayer((Stream)Properties.Resources.PowerUp);
-						soundPlayer2.Play();
+						new SoundPlayer(Properties.Resources.PowerUp).Play();
 					}
-					if (text2.Contains("{NOTHING}"))
+					if (command.Contains("{NOTHING}"))
 					{
-						SoundPlayer soundPlayer3 = new SoundPlayer((Stream)Properties.Resources.Nothing);
-						soundPlayer3.Play();
+						new SoundPlayer(Properties.Resources.Nothing).Play();
 					}
-					if (text2.Contains("{WHA}"))
+					if (command.Contains("{WHA}"))
 					{
-						SoundPlayer soundPlayer4 = new SoundPlayer((Stream)Properties.Resources.Wha);
-						soundPlayer4.Play();
+						new SoundPlayer(Properties.Resources.Wha).Play();
 					}
 				}
 			}
@@ -164,9 +150,9 @@ namespace PriraLio
 				double value = SpinnerListbox.ActualHeight / 2.0;
 				if (value >= y && value <= y + item.ActualHeight && !item.IsSelected)
 				{
-					if (!((DateTime.Now - cSpinneer.cBeepTime).TotalMilliseconds < 100))
+					if ((DateTime.Now - cSpinner.cBeepTime).TotalMilliseconds >= 100)
 					{
-						cSpinneer.cBeepTime = DateTime.Now;
+						cSpinner.cBeepTime = DateTime.Now;
 						Play_Sound();
 					}
 					item.IsSelected = true;
@@ -187,7 +173,7 @@ namespace PriraLio
 				}
 			}
 			List<ListBoxItem> list = new List<ListBoxItem>();
-			string fileName = "";
+			string fileName;
 			if (Keyboard.IsKeyDown(Key.LeftShift))
 			{
 				fileName = "https://downloads.example/installers/WheelSettings.ssf";
@@ -214,45 +200,42 @@ namespace PriraLio
 			{
 				TwitchInfo.ChannelName = xmlDocument.SelectSingleNode("root/Settings/ChannelName").InnerText;
 			}
-			foreach (XmlNode item3 in xmlDocument.SelectNodes("root/WheelItems/WheelItem"))
+			foreach (XmlNode wheelItem in xmlDocument.SelectNodes("root/WheelItems/WheelItem"))
 			{
-				if (!int.TryParse(item3.Attributes["Size"]?.InnerXml, out var result))
+				if (!int.TryParse(wheelItem.Attributes["Size"]?.InnerXml, out var size))
 				{
-					result = 1;
+					size = 1;
 				}
-				for (int i = 0; i < result; i++)
+				for (int i = 0; i < size; i++)
 				{
 					ListBoxItem listBoxItem = new ListBoxItem();
-					listBoxItem.Content = item3.Attributes["DisplayName"].InnerXml;
+					listBoxItem.Content = wheelItem.Attributes["DisplayName"].InnerXml;
 					listBoxItem.ToolTip = listBoxItem.Content.ToString();
-					listBoxItem.Tag = item3;
+					listBoxItem.Tag = wheelItem;
 					listBoxItem.HorizontalContentAlignment = HorizontalAlignment.Center;
 					listBoxItem.VerticalContentAlignment = VerticalAlignment.Center;
 					listBoxItem.FontWeight = FontWeights.Bold;
-					double num = 20.0;
-					listBoxItem.Height = num;
-					LinearGradientBrush linearGradientBrush = new LinearGradientBrush(Color.FromArgb(byte.MaxValue, byte.MaxValue, 128, 178), Colors.Pink, new Point(0.5, 0.0), new Point(0.5, 1.0));
+					listBoxItem.Height = 20.0;
 					listBoxItem.Foreground = Brushes.DeepPink;
-					listBoxItem.Background = linearGradientBrush;
+					listBoxItem.Background = new LinearGradientBrush(Color.FromArgb(byte.MaxValue, byte.MaxValue, 128, 178), Colors.Pink, new Point(0.5, 0.0), new Point(0.5, 1.0));
 					list.Add(listBoxItem);
 				}
 			}
 			SpinnerListbox.ItemsSource = list;
-			Bot bot = new Bot();
+			new Bot();
 		}
 
 		public string GetFile()
 		{
-			string text = "";
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.Filter = "Spinner Settings File|*.SSF";
 			openFileDialog.DefaultExt = ".SSF";
-			bool? flag = openFileDialog.ShowDialog();
+			openFileDialog.ShowDialog();
 			if (openFileDialog.FileName != "")
 			{
 				return openFileDialog.FileName;
 			}
-			return text;
+			return "";
 		}
 
 		private void Spin_Button(object sender, RoutedEventArgs e)
@@ -262,19 +245,17 @@ namespace PriraLio
 
 		public void RunSpin()
 		{
-			cSpinneer.cHoldTime = 0.0;
-			cSpinneer.cRandomTime = 0.0;
-			cSpinneer.RandomTime = 0.0;
-			cSpinneer.CurrentPhase = phase.SpinUp;
-			cSpinneer.speedMultiplier = 0.0;
-			DSPT.Start();
+			cSpinner.cHoldTime = 0.0;
+			cSpinner.cRandomTime = 0.0;
+			cSpinner.RandomTime = 0.0;
+			cSpinner.CurrentPhase = phase.SpinUp;
+			cSpinner.speedMultiplier = 0.0;
+			spinTimer.Start();
 		}
 
 		private void Play_Sound()
 		{
-			Stream stream = Properties.Resources.blip3;
-			SoundPlayer soundPlayer = new SoundPlayer(stream);
-			soundPlayer.Play();
+			new SoundPlayer(Properties.Resources.blip3).Play();
 		}
 
 		private void SpinnerName_TextChanged(object sender, TextChangedEventArgs e)
