@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using TwitchLib.Client;
 using TwitchLib.Client.Extensions;
 using TwitchLib.Client.Models;
@@ -27,9 +26,9 @@ namespace PriraLio
                 // is created and Send_Chat does nothing.
                 if
                 (
-                    !(TwitchInfo.BotUserName != null) ||
-                    !(TwitchInfo.BotToken != null) ||
-                    !(TwitchInfo.ChannelName != null)
+                    TwitchInfo.BotUserName == null ||
+                    TwitchInfo.BotToken == null ||
+                    TwitchInfo.ChannelName == null
                 )
                     return;
 
@@ -76,7 +75,7 @@ namespace PriraLio
 
             private void Client_OnLog(object sender, TwitchLib.Client.Events.OnLogArgs e)
             {
-                Console.WriteLine($"{e.DateTime.ToString()}: {e.BotUsername} - {e.Data}");
+                Console.WriteLine($"{e.DateTime}: {e.BotUsername} - {e.Data}");
             }
 
             private void Client_OnConnected(object sender, TwitchLib.Client.Events.OnConnectedArgs e)
@@ -94,7 +93,7 @@ namespace PriraLio
                 // this is a case-sensitive substring test anywhere in the message, and a match
                 // times the sender out for one second.
                 if (e.ChatMessage.Message.Contains("badword"))
-                    TimeoutUserExt.TimeoutUser(TwitchInfo.Client, e.ChatMessage.Channel, e.ChatMessage.Username, TimeSpan.FromSeconds(1), "Bad word! Go to the corner!");
+                    TwitchInfo.Client.TimeoutUser(e.ChatMessage.Channel, e.ChatMessage.Username, TimeSpan.FromSeconds(1), "Bad word! Go to the corner!");
 
                 // only the broadcaster can start a spin, and only when the whole message is
                 // "!spin" in any case. TwitchInfo.mainPage must already be set.
@@ -113,7 +112,7 @@ namespace PriraLio
                     {
                         // the name is whatever is left after the fixed suffix is removed. If the
                         // suffix differs, the whole message becomes the spinner name.
-                        ChatUsername = e.ChatMessage.Message.ToString().Replace(" just redeemed Spin the Wheel PogChamp", "");
+                        ChatUsername = e.ChatMessage.Message.Replace(" just redeemed Spin the Wheel PogChamp", "");
                     }
                     catch (Exception)
                     { }
