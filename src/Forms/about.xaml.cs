@@ -1,5 +1,3 @@
-using PriraLio;
-using System;
 using System.Deployment.Application;
 using System.Diagnostics;
 using System.Windows;
@@ -23,17 +21,17 @@ namespace Forms
         private void OpenWebPage(object sender, MouseButtonEventArgs e)
         {
             // sender must be a TextBlock; any other element makes the cast throw.
-            var send = (TextBlock)sender;
-            string strName = send.Tag.ToString();
+            var link = (TextBlock)sender;
+            string url = link.Tag.ToString();
             // a blank Tag opens nothing.
-            if (strName == "")
+            if (url == "")
             {
                 return;
             }
 
             // on .NET Framework, Process.Start with a URL uses the shell, which opens the default
             // browser.
-            Process.Start(strName);
+            Process.Start(url);
         }
         private void back_main(object sender, RoutedEventArgs e)
         {
@@ -45,7 +43,7 @@ namespace Forms
             // otherwise, so it is checked first.
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                ApplicationDeployment ad = System.Deployment.Application.ApplicationDeployment.CurrentDeployment;
+                ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
 
                 if (Number_Only)
                 {
