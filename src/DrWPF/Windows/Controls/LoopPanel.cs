@@ -6,7 +6,7 @@ namespace DrWPF.Windows.Controls
     using System.Windows.Media;
 
     /// <summary>
-    /// Panel for use within a <see cref="LoopingItemsControl"/> that displays its child elements in a horizontal or vertical row. 
+    /// Panel for use within a <see cref="LoopingListBox"/> that displays its child elements in a horizontal or vertical row. 
     /// </summary>
     /// <remarks>
     /// <para>The internal children of a <see cref="LoopPanel"/> are capable of being bidirectionally scrolled through.
@@ -216,7 +216,7 @@ namespace DrWPF.Windows.Controls
         }
 
         /// <summary>
-        /// Measures the size in layout required for child elements and determines a size for the <a href="LoopingItemsControl"/>.
+        /// Measures the size in layout required for child elements and determines a size for the <see cref="LoopingListBox"/>.
         /// </summary>
         /// <param name="availableSize">The available size that parent elements can give to the child elements. 
         /// This is the size constrainted in the same axis of <see cref="Orientation"/>, but unconstrained in the opposite axis of <see cref="Orientation"/>.</param>
@@ -381,7 +381,7 @@ namespace DrWPF.Windows.Controls
                 }
 
                 //element index as well as position decrement or increment
-                int rapid = front;
+                int childIndex = front;
 
                 //step through the children flip-flopping between extrapolating from the front and the rear
                 if (advance)
@@ -390,13 +390,13 @@ namespace DrWPF.Windows.Controls
                 }
                 else
                 {
-                    rapid = rear;
+                    childIndex = rear;
                     rear = rear > 0 ? rear - 1 : childrenCount - 1;
                 }
 
-                // rapid holds the index taken before front or rear moved on.
-                UIElement child = children[rapid];
-                bool createClain = false;
+                // childIndex holds the index taken before front or rear moved on.
+                UIElement child = children[childIndex];
+                bool onSurface = false;
 
                 // after both sides have stopped, no child can be visible, so each remaining child
                 // falls through to the zero-size arrange below.
@@ -461,7 +461,7 @@ namespace DrWPF.Windows.Controls
                             }
                         }
                         child.Arrange(arrangeRect);
-                        createClain = true;
+                        onSurface = true;
                     }
                     else
                     {
@@ -477,7 +477,7 @@ namespace DrWPF.Windows.Controls
                         }
                     }
                 }
-                if (!createClain)
+                if (!onSurface)
                 {
                     // off-surface children are still arranged, collapsed to zero size at the spot
                     // they would occupy. The boundary keeps advancing by their desired length so
